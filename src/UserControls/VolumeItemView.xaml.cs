@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Input;
+using RentaZo.Helpers;
 
 namespace RentaZo.UserControls
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace RentaZo.Models
+{
+    public class Versions
+    {
+        public String Version { get; set; }
+    }
+}

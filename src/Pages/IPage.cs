@@ -1,0 +1,9 @@
+namespace RentaZo.Pages
+{
+    public interface IPage
+    {
+        event MainWindow.ChangePage OnChangePage;
+
+        void requestDimming(bool isDimming);
+    }
+}

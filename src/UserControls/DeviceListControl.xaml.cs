@@ -1,0 +1,38 @@
+using System.Windows.Controls;
+using RentaZo.Models;
+
+namespace RentaZo.UserControls
+{
+    /// <summary>
+    /// The devices to choose from, each shown with its image and name. The first device added
+    /// is selected; a click selects another.
+    /// </summary>
+    public partial class DeviceListControl : UserControl
+    {
+        public delegate void ItemSizeChanged(int size);
+        /// <summary>
+        /// Raised with the new count each time an item is added.
+        /// </summary>
+        public event ItemSizeChanged onitemSizeChanged;
+
+        public DeviceListControl()
+        {
+            InitializeComponent();
+        }
+
+        public void addItem(DeviceInfo item)
+        {
+            deviceList.Items.Add(item);
+            if (deviceList.SelectedIndex < 0)
+            {
+                deviceList.SelectedIndex = 0;
+            }
+            onitemSizeChanged?.Invoke(deviceList.Items.Count);
+        }
+
+        public DeviceInfo selectedDevices()
+        {
+            return (DeviceInfo)deviceList.SelectedItem;
+        }
+    }
+}
