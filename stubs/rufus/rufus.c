@@ -6,6 +6,7 @@
  * watcher thread reports folders that appear or vanish.
  *
  * Build: gcc -shared -fPIC -o librufus.so rufus.c -lpthread
+ * Windows: x86_64-w64-mingw32-gcc -shared -static -o rufus.dll rufus.c -lpthread
  */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -101,8 +102,7 @@ void rufus_get_devices(void)
 static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
 {
     (void)st;
-    (void)flag;
-    return ftw->level == 0 ? 0 : remove(path);
+    return ftw->level == 0 ? 0 : flag == FTW_DP ? rmdir(path) : remove(path);
 }
 
 /* Returns 0 when no drive has that index, else 1 with the result reported by callback. */
