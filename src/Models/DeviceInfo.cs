@@ -15,8 +15,10 @@ namespace RentaZo.Models
 
         public bool isValid()
         {
-            // Valid only when name, model, image and every release note are non-empty; an empty
-            // notes dictionary still passes.
+            // Valid only when name, model, image and every release note are non-empty; missing
+            // notes fail, while an empty notes dictionary still passes.
+            if (Release_notes == null)
+                return false;
             bool isValid = !string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Model) && !string.IsNullOrEmpty(Image);
             foreach (String s in Release_notes.Values)
             {

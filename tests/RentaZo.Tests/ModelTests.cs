@@ -23,6 +23,7 @@ namespace RentaZo.Tests
             var device = new DeviceInfo { Name = "n", Model = "m", Image = "i", Release_notes = new Dictionary<string, string> { { "default", "" } } };
 
             Assert.False(device.isValid());
+            Assert.False(new DeviceInfo { Name = "n", Model = "m", Image = "i" }.isValid());
         }
 
         [Fact]
