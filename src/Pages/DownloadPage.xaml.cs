@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Ionic.Zip;
 using RentaZo.Helpers;
 using RentaZo.Models;
@@ -94,6 +93,7 @@ namespace RentaZo.Pages
             // The removal handler is attached only while the page is loaded, so a removal after
             // leaving the page has no effect here.
             RufusHelper.GetInstance().OnDeviceRemoved += RufusHelper_OnDeviceRemoved;
+            startDownload();
         }
 
         /// <summary>
@@ -166,13 +166,6 @@ namespace RentaZo.Pages
             {
                 dimming.Visibility = isDimming ? Visibility.Visible : Visibility.Collapsed;
             });
-        }
-
-        protected override void OnRender(DrawingContext drawingContext)
-        {
-            base.OnRender(drawingContext);
-            
-            startDownload();
         }
 
         private void startDownload()
@@ -308,16 +301,16 @@ namespace RentaZo.Pages
             
             if (fwItem.Md5 != computedMd5)
             {
-                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_MD5);
                 isError = true;
+                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_MD5);
                 return;
             }
 
             // The size is checked only after the MD5 matches.
             if (fileInfo.Length != fwItem.Actual_content_size)
             {
-                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_SIZE);
                 isError = true;
+                showErrorDialog(0, Error.ERR_DOWNLOAD_INVALID_SIZE);
                 return;
             }
             
@@ -348,12 +341,12 @@ namespace RentaZo.Pages
         
         private void ExtractProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // ProgressPercentage carries the current entry's bytes done, not a percent. Scaling by
+            // UserState carries the current entry's bytes done, not a percent. Scaling by
             // compressedSize/CurrentfileSize turns it into compressed bytes, added to the finished
             // entries. Example: 500 of 1000 bytes done, entry compressed to 400, 3000 already
             // done: 500/1000*400+3000 = 3200.
             long currentSize =
-                (long)((double)e.ProgressPercentage / (double)CurrentfileSize * compressedSize) + extractedSizeTotal;
+                (long)((double)(long)e.UserState / (double)CurrentfileSize * compressedSize) + extractedSizeTotal;
             // Clamped to fileSize, the progress maximum set in ExtractWork.
             if (currentSize > fileSize)
             {
@@ -437,9 +430,8 @@ namespace RentaZo.Pages
                 // Every progress report overwrites this total, so ExtractProgressChanged always
                 // divides by the size of the entry now being extracted.
                 CurrentfileSize = e.TotalBytesToTransfer;
-                // Passed through ReportProgress in place of a percentage.
-                var bytesTransferred = (int)e.BytesTransferred;
-                extractFile.ReportProgress(bytesTransferred);
+                // Passed through ReportProgress as UserState, in place of a percentage.
+                extractFile.ReportProgress(0, e.BytesTransferred);
             }
         }
 
@@ -456,9 +448,10 @@ namespace RentaZo.Pages
 
         private void MoveProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // bytesRead of the file being copied plus sendSize of the files already copied.
-            // Example: 300 bytes into the second file after a 1000-byte first file gives 1300.
-            long progressValue = e.ProgressPercentage + sendSize;
+            // bytesRead of the file being copied, passed as UserState, plus sendSize of the files
+            // already copied. Example: 300 bytes into the second file after a 1000-byte first file
+            // gives 1300.
+            long progressValue = (long)e.UserState + sendSize;
             if (progressValue > fileNums)
             {
                 progressValue = fileNums;
@@ -527,20 +520,19 @@ namespace RentaZo.Pages
                     long bytesRead = 0;
                     long fileLength = copyFileInfo.Length;
                     byte[] buffer = new byte[blockSize];
-                    FileStream streamFrom = new FileStream(copyFileInfo.FullName, FileMode.Open);
-                    FileStream streamTo = new FileStream(newfileName, FileMode.Create);
-                    
-                    while (bytesRead < fileLength)
+                    using (FileStream streamFrom = new FileStream(copyFileInfo.FullName, FileMode.Open))
+                    using (FileStream streamTo = new FileStream(newfileName, FileMode.Create))
                     {
-                        int read = streamFrom.Read(buffer, 0, buffer.Length);
-                        bytesRead += read;
-                        streamTo.Write(buffer, 0, read);
-                        FileMove.ReportProgress((int) bytesRead);
-                    }
+                        while (bytesRead < fileLength)
+                        {
+                            int read = streamFrom.Read(buffer, 0, buffer.Length);
+                            bytesRead += read;
+                            streamTo.Write(buffer, 0, read);
+                            FileMove.ReportProgress(0, bytesRead);
+                        }
 
-                    streamTo.Flush();
-                    streamTo.Close();
-                    streamFrom.Close();
+                        streamTo.Flush();
+                    }
                 }
                 else
                 {
@@ -598,35 +590,35 @@ namespace RentaZo.Pages
                     }
                     DirectoryInfo destinations = new DirectoryInfo(sourcePath);
                     
-                    // fileNums counts files in subfolders too, while the loop below copies only
-                    // the top-level files.
+                    // Files in subfolders are counted and copied too, into the same subfolders on
+                    // the stick.
                     foreach (FileInfo fi in destinations.GetFiles("*", SearchOption.AllDirectories))
                     {
                         fileNums += fi.Length;
                     }
-                    FileInfo[] sLists = destinations.GetFiles();
+                    FileInfo[] sLists = destinations.GetFiles("*", SearchOption.AllDirectories);
                     onSetMaximum(fileNums);
                     foreach (FileInfo fileInfo in sLists)
                     {
-                        string newfileName = Path.Combine(destPath, fileInfo.Name);
+                        string newfileName = Path.Combine(destPath, fileInfo.FullName.Substring(destinations.FullName.Length).TrimStart(Path.DirectorySeparatorChar));
+                        Directory.CreateDirectory(Path.GetDirectoryName(newfileName));
                         long blockSize = 1024 * 1024;
                         long bytesRead = 0;
                         long fileLength = fileInfo.Length;
                         byte[] buffer = new byte[blockSize];
-                        FileStream streamFrom = new FileStream(fileInfo.FullName, FileMode.Open);
-                        FileStream streamTo = new FileStream(newfileName, FileMode.Create);
-                        
-                        while (bytesRead < fileLength)
+                        using (FileStream streamFrom = new FileStream(fileInfo.FullName, FileMode.Open))
+                        using (FileStream streamTo = new FileStream(newfileName, FileMode.Create))
                         {
-                            int read = streamFrom.Read(buffer, 0, buffer.Length);
-                            bytesRead += read;
-                            streamTo.Write(buffer, 0, read);
-                            FileMove.ReportProgress((int) bytesRead);
-                        }
+                            while (bytesRead < fileLength)
+                            {
+                                int read = streamFrom.Read(buffer, 0, buffer.Length);
+                                bytesRead += read;
+                                streamTo.Write(buffer, 0, read);
+                                FileMove.ReportProgress(0, bytesRead);
+                            }
 
-                        streamTo.Flush();
-                        streamTo.Close();
-                        streamFrom.Close();
+                            streamTo.Flush();
+                        }
                         sendSize += fileLength;
                     }
                 }
