@@ -111,7 +111,8 @@ namespace RentaZo.Pages
 
         async void getFwData()
         {
-            DeviceFwItem item = await Config.GetDeviceFwItem(this.selectedDevice.Model, App.getStorage().versionList[0].Version);
+            // An empty version list, such as a failed fetch, gives no item and the error dialog.
+            DeviceFwItem item = App.getStorage().versionList.Count > 0 ? await Config.GetDeviceFwItem(this.selectedDevice.Model, App.getStorage().versionList[0].Version) : null;
 
             Log.d("getFwData", item == null ? null : item.ToString());
 
@@ -133,9 +134,11 @@ namespace RentaZo.Pages
                 .setButton2(LocalStringResource.GetInstance()["STR_BTN_CM_OK"])
                 .ShowDialog();
 
+                // The page changes only for a valid item. After the error dialog the user stays
+                // here.
+                return;
             }
 
-            // ShowDialog is modal, so this runs after any error dialog closes.
             this.OnChangePage(PAGE_ID.SELECT_FIRMWARE);
             this.showPopup();
         }
