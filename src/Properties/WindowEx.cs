@@ -45,9 +45,10 @@ namespace RentaZo.Properties {
 
                 new FrameworkPropertyMetadata(true, (d, e) => {
 
-                        // The cast limits this property to Window; set on any other element it
-                        // throws InvalidCastException.
-                        RemoveIcon((Window)d);
+                        // The cast limits this property to Window; set false on any other element
+                        // it throws InvalidCastException. Setting true adds no handler.
+                        if (!(bool)e.NewValue)
+                            RemoveIcon((Window)d);
                 })
             );
 
@@ -66,8 +67,11 @@ namespace RentaZo.Properties {
 
             // The native handle does not exist until SourceInitialized, so the style change waits
             // for that event. Set the property before the window is shown; otherwise the event has
-            // already fired and this handler never runs.
+            // already fired and this handler never runs. A ShowIcon set back to true by then wins.
             window.SourceInitialized += (d, e) => {
+
+                if (GetShowIcon(window))
+                    return;
 
                 IntPtr hwnd = new WindowInteropHelper(window).Handle;
 

@@ -78,9 +78,9 @@ namespace RentaZo.UserControls
 
             mVolumeItems.Add(newItem);
 
-            // A remembered index is restored only when it is above zero and equals the added
-            // item's Index.
-            if (selectedItem > 0 && selectedItem == newItem.Index)
+            // A remembered index is restored only when it is a drive index (-1 is none) and equals
+            // the added item's Index.
+            if (selectedItem >= 0 && selectedItem == newItem.Index)
             {
                 newItem.setSelected(true);
             }
