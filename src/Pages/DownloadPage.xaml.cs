@@ -38,7 +38,7 @@ namespace RentaZo.Pages
 
         private long CurrentfileSize;
         
-        private long fileNums;
+        private long moveSizeTotal;
         private long sendSize;
         
         private FwItem fwItem;
@@ -110,22 +110,22 @@ namespace RentaZo.Pages
             }
             mResumeDownloader = new ResumeDownloader();
             
-            mResumeDownloader.OnStarted += DownloadHelper_OnStarted;
-            mResumeDownloader.OnProgressChanged += DownloadHelper_OnProgressChanged;
-            mResumeDownloader.OnCompleted += DownloadHelper_OnCompleted;
+            mResumeDownloader.OnStarted += ResumeDownloader_OnStarted;
+            mResumeDownloader.OnProgressChanged += ResumeDownloader_OnProgressChanged;
+            mResumeDownloader.OnCompleted += ResumeDownloader_OnCompleted;
 
             var fwItem = App.getStorage().fwItem;
             var ret = await mResumeDownloader.StartDownloadSync(fwItem);
             Log.i("ResumeDownloadWorker", "done. ret = "+ret);
         }
 
-        private void DownloadHelper_OnStarted(long contentLength)
+        private void ResumeDownloader_OnStarted(long contentLength)
         {
             onSetMaximum(100);
             onChangeState(PAGE_STATE.STATE_DOWNLOAD);
         }
 
-        private void DownloadHelper_OnProgressChanged(int percent)
+        private void ResumeDownloader_OnProgressChanged(int percent)
         {
             onChangeProgress(percent);
         }
@@ -133,7 +133,7 @@ namespace RentaZo.Pages
         /// <summary>
         /// Any error is only recorded here. checkDownloadFile reads the flag and shows the dialog.
         /// </summary>
-        private void DownloadHelper_OnCompleted(string error)
+        private void ResumeDownloader_OnCompleted(string error)
         {
             if (!string.IsNullOrEmpty(error))
             {
@@ -452,9 +452,9 @@ namespace RentaZo.Pages
             // already copied. Example: 300 bytes into the second file after a 1000-byte first file
             // gives 1300.
             long progressValue = (long)e.UserState + sendSize;
-            if (progressValue > fileNums)
+            if (progressValue > moveSizeTotal)
             {
-                progressValue = fileNums;
+                progressValue = moveSizeTotal;
             }
 
             onChangeProgress(progressValue);
@@ -512,8 +512,8 @@ namespace RentaZo.Pages
                     string binPath = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), "temp", destFile));
                     
                     FileInfo copyFileInfo = new FileInfo(binPath);
-                    fileNums = copyFileInfo.Length;
-                    onSetMaximum(fileNums);
+                    moveSizeTotal = copyFileInfo.Length;
+                    onSetMaximum(moveSizeTotal);
                     string newfileName = Path.Combine(destPath, copyFileInfo.Name);
                     // Copy in 1 MiB blocks, reporting the bytes copied so far after each block.
                     long blockSize = 1024 * 1024;
@@ -568,39 +568,39 @@ namespace RentaZo.Pages
                         reader.Close();
                         if (text.Contains("[common]"))
                         {
-                            string upgraadeDat = File.ReadAllText(Path.Combine(sourcePath, "MGS03-upgrade.dat"));
+                            string upgradeDat = File.ReadAllText(Path.Combine(sourcePath, "MGS03-upgrade.dat"));
                             // Each "_" followed by eight digits becomes "_" plus the 12-digit
                             // timestamp. Any digits after the first eight stay as they are.
-                            upgraadeDat = Regex.Replace(upgraadeDat, "_[0-9][0-9][0-9][0-9][0-9][0-9][0-9][0-9]", new MatchEvaluator(changeVersion));
+                            upgradeDat = Regex.Replace(upgradeDat, "_[0-9][0-9][0-9][0-9][0-9][0-9][0-9][0-9]", new MatchEvaluator(changeVersion));
                             if (!mUpdate)
                             {
                                 // Matches only when exactly one whitespace character sits before
                                 // the 0 or 1. The replacement writes fixed spacing.
-                                upgraadeDat = Regex.Replace(upgraadeDat, @"erase_flash\s+=\s[0-1]", new MatchEvaluator(changeEraseFlashTrue));
+                                upgradeDat = Regex.Replace(upgradeDat, @"erase_flash\s+=\s[0-1]", new MatchEvaluator(changeEraseFlashTrue));
                             }
                             else
                             {
-                                upgraadeDat = Regex.Replace(upgraadeDat, @"erase_flash\s+=\s[0-1]", new MatchEvaluator(changeEraseFlashFalse));
+                                upgradeDat = Regex.Replace(upgradeDat, @"erase_flash\s+=\s[0-1]", new MatchEvaluator(changeEraseFlashFalse));
                             }
                             using (StreamWriter streamWriter = new StreamWriter(Path.Combine(sourcePath, "MGS03-upgrade.dat"), false))
                             {
-                                streamWriter.Write(upgraadeDat);
+                                streamWriter.Write(upgradeDat);
                             }
                         }
                     }
-                    DirectoryInfo destinations = new DirectoryInfo(sourcePath);
+                    DirectoryInfo sourceDirectory = new DirectoryInfo(sourcePath);
                     
                     // Files in subfolders are counted and copied too, into the same subfolders on
                     // the stick.
-                    foreach (FileInfo fi in destinations.GetFiles("*", SearchOption.AllDirectories))
+                    foreach (FileInfo fi in sourceDirectory.GetFiles("*", SearchOption.AllDirectories))
                     {
-                        fileNums += fi.Length;
+                        moveSizeTotal += fi.Length;
                     }
-                    FileInfo[] sLists = destinations.GetFiles("*", SearchOption.AllDirectories);
-                    onSetMaximum(fileNums);
-                    foreach (FileInfo fileInfo in sLists)
+                    FileInfo[] sourceFiles = sourceDirectory.GetFiles("*", SearchOption.AllDirectories);
+                    onSetMaximum(moveSizeTotal);
+                    foreach (FileInfo fileInfo in sourceFiles)
                     {
-                        string newfileName = Path.Combine(destPath, fileInfo.FullName.Substring(destinations.FullName.Length).TrimStart(Path.DirectorySeparatorChar));
+                        string newfileName = Path.Combine(destPath, fileInfo.FullName.Substring(sourceDirectory.FullName.Length).TrimStart(Path.DirectorySeparatorChar));
                         Directory.CreateDirectory(Path.GetDirectoryName(newfileName));
                         long blockSize = 1024 * 1024;
                         long bytesRead = 0;
