@@ -346,7 +346,7 @@ namespace RentaZo.Pages
             // entries. Example: 500 of 1000 bytes done, entry compressed to 400, 3000 already
             // done: 500/1000*400+3000 = 3200.
             long currentSize =
-                (long)((double)(long)e.UserState / (double)CurrentfileSize * compressedSize) + extractedSizeTotal;
+                (long)((double)(long)e.UserState / CurrentfileSize * compressedSize) + extractedSizeTotal;
             // Clamped to fileSize, the progress maximum set in ExtractWork.
             if (currentSize > fileSize)
             {
@@ -379,13 +379,10 @@ namespace RentaZo.Pages
                 using (ZipFile zip = ZipFile.Read(zipFilePath))
                 {
                     extractedSizeTotal = 0;
-                    var zipNums = zip.Count;
-                    int i = 0;
                     zip.ExtractProgress += ZipExtractProgress;
                     
                     foreach (var zipEntry in zip)
                     {
-                        i++;
                         compressedFileName = zipEntry.FileName;
                         // Throws IOException if the entry name resolves outside temp, so the catch
                         // below flags an error before anything is written. The returned path is
