@@ -19,7 +19,7 @@ namespace RentaZo.Helpers
         public const int ERR_DOWNLOAD_INVALID_MD5 = 301;
         public const int ERR_DOWNLOAD_INVALID_SIZE = 302;
 
-        public const int ERR_USB_DETTACHED = 400;
+        public const int ERR_USB_DETACHED = 400;
         public const int ERR_EXTRACT_FAILED = 401;
         public const int ERR_COPY_FAILED = 402;
     }

@@ -42,7 +42,7 @@ namespace RentaZo.Helpers
             mCancel.Cancel();
         }
 
-        public async Task<bool> StartDownloadSync(FwItem fwItem)
+        public async Task<bool> StartDownloadAsync(FwItem fwItem)
         {
             string error = null;
             try

@@ -115,7 +115,7 @@ namespace RentaZo.Pages
             mResumeDownloader.OnCompleted += ResumeDownloader_OnCompleted;
 
             var fwItem = App.getStorage().fwItem;
-            var ret = await mResumeDownloader.StartDownloadSync(fwItem);
+            var ret = await mResumeDownloader.StartDownloadAsync(fwItem);
             Log.i("ResumeDownloadWorker", "done. ret = "+ret);
         }
 
@@ -271,7 +271,7 @@ namespace RentaZo.Pages
             // then Delete and the complete page.
             if (isError)
             {
-                showErrorDialog(usbDetached ?1:0,usbDetached? Error.ERR_USB_DETTACHED : Error.ERR_DOWNLOAD_FAILED);
+                showErrorDialog(usbDetached ?1:0,usbDetached? Error.ERR_USB_DETACHED : Error.ERR_DOWNLOAD_FAILED);
                 return;
             }
             

@@ -62,7 +62,7 @@ namespace RentaZo.Tests
             downloader.OnProgressChanged += percent => lastPercent = percent;
             downloader.OnCompleted += error => completions.Add(error);
 
-            Assert.True(await downloader.StartDownloadSync(item));
+            Assert.True(await downloader.StartDownloadAsync(item));
 
             Assert.Equal(new string[] { null }, completions);
             Assert.Equal(100, lastPercent);
@@ -81,7 +81,7 @@ namespace RentaZo.Tests
             long sent = 0;
             downloader.OnStarted += length => sent = length;
 
-            Assert.True(await downloader.StartDownloadSync(item));
+            Assert.True(await downloader.StartDownloadAsync(item));
 
             Assert.Equal(item.Actual_content_size - 100, sent);
             Assert.Equal(item.Md5, md5(path));
@@ -121,7 +121,7 @@ namespace RentaZo.Tests
             var completions = new List<string>();
             downloader.OnCompleted += error => completions.Add(error);
 
-            bool done = await downloader.StartDownloadSync(new FwItem
+            bool done = await downloader.StartDownloadAsync(new FwItem
             {
                 Urls = new List<string> { ConfigurationManager.AppSettings["ServerUrl"] + "files/none.zip" },
                 Actual_content_size = 10
