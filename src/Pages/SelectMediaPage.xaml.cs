@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 
 using System.IO;
-using Size = System.Windows.Size;
-using FileMode = System.IO.FileMode;
 using RentaZo.UserControls;
 using System.Windows;
 using RentaZo.Helpers;
@@ -153,9 +151,7 @@ namespace RentaZo.Pages
 
         private void checking(string label, string volume, int index, long total)
         { 
-            Storage _s = App.getStorage();
-            FwItem fwItem = _s.fwItem;
-            bool update = _s.update;
+            FwItem fwItem = App.getStorage().fwItem;
             const long exfat_minValue = 50000000L;
 
             selectedIndex = index;
