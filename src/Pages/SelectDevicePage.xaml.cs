@@ -26,7 +26,7 @@ namespace RentaZo.Pages
 
             // Subscribe before makeDeviceList starts adding items, so the next button tracks the
             // item count from the first item on.
-            this.deviceView.onitemSizeChanged += this.DeviceView_SizeChanged;
+            this.deviceView.onItemSizeChanged += this.DeviceView_SizeChanged;
 
             this.versionString.Text = BuildConfig.getVersionString();
             this.makeDeviceList();
@@ -90,7 +90,7 @@ namespace RentaZo.Pages
         {
             // Stored before the version fetch, because later pages read the device from storage,
             // not from this page.
-            this.selectedDevice = deviceView.selectedDevices();
+            this.selectedDevice = deviceView.selectedDevice();
             this.selectDeviceName(this.selectedDevice);
 
             this.getVersionList();
@@ -161,7 +161,7 @@ namespace RentaZo.Pages
                 DialogCancelOk dlg = new DialogCancelOk();
                 dlg.Owner = Window.GetWindow(this);
                 dlg.onRequestDimming += this.requestDimming;
-                dlg.onButtonClick += (boolen) => { };
+                dlg.onButtonClick += (confirm) => { };
                 dlg.setTitle(LocalStringResource.GetInstance()["STR_TITLE_PU_IRF"])
                 .setBlueText(LocalStringResource.GetInstance()["STR_TEXT_PU_IRF_1"].Replace("[Product Name]", this.selectedDevice.Name))
                 .setText(LocalStringResource.GetInstance()["STR_TEXT_PU_IRF_2"].Replace("[Product Name]", this.selectedDevice.Name))

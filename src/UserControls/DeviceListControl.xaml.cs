@@ -13,7 +13,7 @@ namespace RentaZo.UserControls
         /// <summary>
         /// Raised with the new count each time an item is added.
         /// </summary>
-        public event ItemSizeChanged onitemSizeChanged;
+        public event ItemSizeChanged onItemSizeChanged;
 
         public DeviceListControl()
         {
@@ -27,10 +27,10 @@ namespace RentaZo.UserControls
             {
                 deviceList.SelectedIndex = 0;
             }
-            onitemSizeChanged?.Invoke(deviceList.Items.Count);
+            onItemSizeChanged?.Invoke(deviceList.Items.Count);
         }
 
-        public DeviceInfo selectedDevices()
+        public DeviceInfo selectedDevice()
         {
             return (DeviceInfo)deviceList.SelectedItem;
         }
