@@ -58,13 +58,13 @@ namespace RentaZo.UserControls
             redraw();
         }
 
-        public void addItem(string label, string volume, int idx)
+        public void addItem(string name, string label, int idx)
         {
             //리턴 형식 E:\(볼륨 라벨)일련번호
-            int split = label.IndexOfAny(new char[] { '(' });
-            label = label.Insert(split, "\r");
-            string resultLabel = label.Split(new char[] { '\r' })[0];
-            string volumes = label.Split(new char[] { '\r' })[1];
+            int split = name.IndexOfAny(new char[] { '(' });
+            name = name.Insert(split, "\r");
+            string resultLabel = name.Split(new char[] { '\r' })[0];
+            string volumes = name.Split(new char[] { '\r' })[1];
 
             VolumeItemView newItem = new VolumeItemView()
             {
