@@ -36,8 +36,8 @@ namespace RentaZo.UserControls
             for (int i = 0; i <= CurrentPage; i++)
             {
                 
-                object OBJ = FindName("img_" + i);
-                if (OBJ != null)
+                object image = FindName("img_" + i);
+                if (image != null)
                 {
                     BitmapImage logo = new BitmapImage();
                     logo.BeginInit();
@@ -50,19 +50,19 @@ namespace RentaZo.UserControls
                         logo.UriSource = new Uri("/Resources/step_check.png", UriKind.Relative);
                     }
                     logo.EndInit();
-                    ((Image)OBJ).Source = logo;
+                    ((Image)image).Source = logo;
                 }
-                object OBJ2 = FindName("text_" + i);
-                if (OBJ2 != null)
+                object text = FindName("text_" + i);
+                if (text != null)
                 {
-                    ((TextBlock)OBJ2).Foreground = (Brush)(brushConverter.ConvertFrom("#ff4200ea"));
+                    ((TextBlock)text).Foreground = (Brush)(brushConverter.ConvertFrom("#ff4200ea"));
                 }
                 // line_i joins step i-1 to step i. There is no line_0, so the null check skips it
                 // at i = 0, as it skips any name past index 4.
-                object OBJ3 = FindName("line_" + i);
-                if (OBJ3 != null)
+                object line = FindName("line_" + i);
+                if (line != null)
                 {
-                    ((TextBlock)OBJ3).Background = (Brush)(brushConverter.ConvertFrom("#ff4200ea"));
+                    ((TextBlock)line).Background = (Brush)(brushConverter.ConvertFrom("#ff4200ea"));
                 }
             }
         } // end method OnApplyTemplate

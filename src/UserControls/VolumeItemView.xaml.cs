@@ -60,21 +60,21 @@ namespace RentaZo.UserControls
 
             string text = Label + "\n" + Volume;
 
-            DriveInfo[] drivers = DriveInfo.GetDrives();
+            DriveInfo[] drives = DriveInfo.GetDrives();
             long totalMemory = 0;
             long freeMemory = 0;
 
             // Volume is stripped to bare letters, e.g. "(D: E:)" becomes "DE". Each letter is
             // matched against drive names such as "D:\" and their sizes summed, and a letter
             // repeated in Volume is counted again.
-            foreach (char dir in Volume.Replace(" ", "").Replace("(", "").Replace(":", "").Replace(")", "").ToCharArray())
+            foreach (char letter in Volume.Replace(" ", "").Replace("(", "").Replace(":", "").Replace(")", "").ToCharArray())
             {
-                foreach (DriveInfo driver in drivers)
+                foreach (DriveInfo drive in drives)
                 {
-                    if (driver.Name.Contains(dir.ToString().ToUpper()))
+                    if (drive.Name.Contains(letter.ToString().ToUpper()))
                     {
-                        totalMemory += driver.TotalSize;
-                        freeMemory += driver.AvailableFreeSpace;
+                        totalMemory += drive.TotalSize;
+                        freeMemory += drive.AvailableFreeSpace;
                     }
                 }
             }
