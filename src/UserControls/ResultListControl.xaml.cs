@@ -81,7 +81,7 @@ namespace RentaZo.UserControls
 
             // Reports true only while the last page is shown; with an empty list 0 never equals
             // -1, so it reports false. It fires on every redraw, including each render.
-            OnFinishPage?.Invoke((select == (mResultUris.Count-1)) ? true : false);
+            OnFinishPage?.Invoke(select == mResultUris.Count-1);
         }
 
         private void PreBtn_Click(object sender, RoutedEventArgs e)
